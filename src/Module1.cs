@@ -88,6 +88,31 @@ internal partial class Module1
         return items;
     }
 
+    internal static unsafe Sage.Data.Exchange.Model.FileUploadItem ToManaged(DataExchangeLib.FileUploadItem* unmanagedItem)
+    {
+        Sage.Data.Exchange.Model.FileUploadItem item = new Sage.Data.Exchange.Model.FileUploadItem();
+        byte* fields = (byte*)unmanagedItem;
+        // Local path string at offset 0, remote path string at 24.
+        item.LocalFilePath = ToManagedString(fields);
+        item.RemoteFilePath = ToManagedString(fields + 24);
+        return item;
+    }
+
+    private static unsafe void CopyDataSourceFields(DataExchangeLib.AppAdapters.DataSource* unmanagedDataSource, Sage.Accounts.Data.Exchange.Adapter.DataSource dataSource)
+    {
+        byte* fields = (byte*)unmanagedDataSource;
+        // Both data source records start with the name string at 0 and the path string at 24.
+        dataSource.Name = ToManagedString(fields);
+        dataSource.Path = ToManagedString(fields + 24);
+    }
+
+    internal static unsafe Sage.Accounts.Data.Exchange.Adapter.OfficeDataSource ToManaged(DataExchangeLib.AppAdapters.OfficeDataSource* unmanagedDataSource)
+    {
+        Sage.Accounts.Data.Exchange.Adapter.OfficeDataSource officeDataSource = new Sage.Accounts.Data.Exchange.Adapter.OfficeDataSource();
+        CopyDataSourceFields((DataExchangeLib.AppAdapters.DataSource*)unmanagedDataSource, officeDataSource);
+        return officeDataSource;
+    }
+
     internal static unsafe Sage.Accounts.Data.Exchange.Adapter.SdiDataSource ToManaged(DataExchangeLib.AppAdapters.SdiDataSource* unmanagedDataSource)
     {
         Sage.Accounts.Data.Exchange.Adapter.SdiDataSource sdiDataSource = new Sage.Accounts.Data.Exchange.Adapter.SdiDataSource();
@@ -100,6 +125,27 @@ internal partial class Module1
         sdiDataSource.LicensingAttributes = ToManaged((NativeLicensingAttributeMap*)(fields + 248));
         sdiDataSource.OwnerEmailAddress = ToManagedString(fields + 256);
         return sdiDataSource;
+    }
+
+    internal static unsafe IDictionary<string, string> ToManaged(NativeLicensingAttributeMap* unmanagedMap)
+    {
+        IDictionary<string, string> attributes = new Dictionary<string, string>();
+        // The word at offset 0 points at the head node, whose parent word at 4 points at the root.
+        byte* head = *(byte**)unmanagedMap;
+        AddTreeNodes(*(byte**)(head + 4), attributes);
+        return attributes;
+    }
+
+    private static unsafe void AddTreeNodes(byte* node, IDictionary<string, string> attributes)
+    {
+        // 64-byte nodes: left word at 0, right at 8, nil flag byte at 13 (set only on the head,
+        // where empty child words lead), key string at 16 and value string at 40.
+        if (node[13] == 0)
+        {
+            AddTreeNodes(*(byte**)node, attributes);
+            attributes.Add(ToManagedString(node + 16), ToManagedString(node + 40));
+            AddTreeNodes(*(byte**)(node + 8), attributes);
+        }
     }
 
     internal static unsafe Sage.Accounts.Data.Exchange.Adapter.Config ToManaged(DataExchangeLib.AppAdapters.AccountsOfficeAdapterConfig* unmanagedConfig)
@@ -168,5 +214,17 @@ internal partial class Module1
         developer.Phone = ToManagedString(fields + 96);
         developer.ExtensionProperties = ToManaged((NativeExtensionPropertyVector*)(fields + 120));
         return developer;
+    }
+
+    internal static unsafe IDictionary<string, string> ToManaged(NativeExtensionPropertyVector* unmanagedProperties)
+    {
+        IDictionary<string, string> properties = new Dictionary<string, string>();
+        byte** bounds = (byte**)unmanagedProperties;
+        // 48-byte properties between the begin and end pointers: name string at 0, value at 24.
+        for (byte* property = bounds[0]; property < bounds[1]; property += 48)
+        {
+            properties.Add(ToManagedString(property), ToManagedString(property + 24));
+        }
+        return properties;
     }
 }
