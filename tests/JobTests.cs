@@ -9,8 +9,8 @@ public unsafe class JobTests : IDisposable
 
     public JobTests()
     {
-        // Under Mono the shared program folders lie below the current directory.
-        Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        // Under Mono the shared program folders lie below the current directory: a new one in the output.
+        Environment.CurrentDirectory = Directory.CreateDirectory(Path.GetRandomFileName()).FullName;
     }
 
     public void Dispose()
