@@ -27,7 +27,7 @@ internal partial class Module1
     /// </summary>
     internal static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
     {
-        string[] array = new string[5]
+        string[] folders = new string[]
         {
             "Sage Data Exchange",
             "Sage Data Exchange\\AppAdapters\\Sage.Accounts.Office.Adapter",
@@ -38,17 +38,17 @@ internal partial class Module1
 
         string folderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFilesX86);
 
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < folders.Length; i++)
         {
-            string text = Path.Combine(folderPath, array[i]);
+            string folder = Path.Combine(folderPath, folders[i]);
             // Only the simple name is used, so version, culture and public key token in the
             // request don't affect which file is chosen.
             AssemblyName assemblyName = new AssemblyName(args.Name);
-            string text2 = Path.Combine(text, assemblyName.Name) + ".dll";
+            string path = Path.Combine(folder, assemblyName.Name) + ".dll";
 
-            if (File.Exists(text2))
+            if (File.Exists(path))
             {
-                return Assembly.LoadFrom(text2);
+                return Assembly.LoadFrom(path);
             }
         }
 
