@@ -157,22 +157,22 @@ internal partial class Module1
         // start of the config; the count also sizes the managed array, so an empty range yields an
         // empty array rather than null.
         uint officeCount = (uint)((officeBounds[1] - officeBounds[0]) / 252);
-        config.OfficeDataSources = new Sage.Accounts.Data.Exchange.Adapter.OfficeDataSource[(int)officeCount];
+        config.OfficeDataSources = new Sage.Accounts.Data.Exchange.Adapter.OfficeDataSource[officeCount];
         for (uint i = 0u; i < officeCount; i++)
         {
             DataExchangeLib.AppAdapters.OfficeDataSource* officeDataSource = (DataExchangeLib.AppAdapters.OfficeDataSource*)(officeBounds[0] + i * 252u);
-            config.OfficeDataSources[(int)i] = ToManaged(officeDataSource);
+            config.OfficeDataSources[i] = ToManaged(officeDataSource);
         }
 
         // The SDI vector's pointer pair starts 12 bytes in, right after the three pointer words of
         // the office vector, and its elements are 280 bytes each.
         byte** sdiBounds = (byte**)((byte*)unmanagedConfig + 12);
         uint sdiCount = (uint)((sdiBounds[1] - sdiBounds[0]) / 280);
-        config.SdiDataSources = new Sage.Accounts.Data.Exchange.Adapter.SdiDataSource[(int)sdiCount];
+        config.SdiDataSources = new Sage.Accounts.Data.Exchange.Adapter.SdiDataSource[sdiCount];
         for (uint i = 0u; i < sdiCount; i++)
         {
             DataExchangeLib.AppAdapters.SdiDataSource* sdiDataSource = (DataExchangeLib.AppAdapters.SdiDataSource*)(sdiBounds[0] + i * 280u);
-            config.SdiDataSources[(int)i] = ToManaged(sdiDataSource);
+            config.SdiDataSources[i] = ToManaged(sdiDataSource);
         }
 
         return config;
